@@ -56,6 +56,11 @@ namespace PluginDrawing
             }
         }
 
+        public void UpdateScript(ILuaProgram script)
+        {
+            UpdateScript();
+        }
+
         public virtual void UpdateScript()
         {
             foreach(var m in _modules)

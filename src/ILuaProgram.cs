@@ -7,34 +7,22 @@ using System.Collections.Generic;
 
 namespace PluginDrawing
 {   
-    public interface ILuaFunction
+    public interface ILuaProgram : IDisposable
     {
-        object[] Call(params object[] args);
-    }
-    public interface ILuaClosure
-    {
-        object[] Call(params object[] args);
-    }
-    public interface ILuaProgram
-    {
+        string Name { get; set; }
+        string Script { get; set; }
         void OnLoad();
         void OnClose();
+        /// <summary>
+        /// Gets the renderer and context for this frame only, so neither should be kept after the
+        /// call returns.
+        /// </summary>
         void OnRender(IRenderer r, IPluginContext ctx);
+        bool CopyImageData();
+        void OnImageReady(FilterLibNet.Buffer buffer);
         void Test(string script, string filename);
         void UpdateScript(ILuaProgram script);
         void AddValue(string key, int value);
-        bool CopyImageData();
-        void OnImageReady(FilterLibNet.Buffer buffer);
-
-        string Name { get; }
-        string Script { get; }
-
-    }
-    public interface ILuaService
-    {
-        ILuaProgram CreateProgram(string name, string script, bool test);
-        ILuaFunction CreateFunction(object func);
-        ILuaClosure CreateClosure(object func);
     }
     /// <summary>
     /// Every program, function and closure comes from a single static MoonSharp service.

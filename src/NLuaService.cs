@@ -19,7 +19,7 @@ namespace PluginDrawing
 
         public ILuaClosure CreateClosure(object func)
         {
-            return new MoonSharpClosure((MoonSharp.Interpreter.Closure)func);
+            return new NLuaClosure((NLua.LuaFunction)func);
         }
     }
 

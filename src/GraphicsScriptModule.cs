@@ -1,0 +1,6 @@
+namespace PluginDrawing
+{
+    internal class GraphicsScriptModule : BaseGraphicsScriptModule
+    {
+    }
+}

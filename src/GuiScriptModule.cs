@@ -1,0 +1,6 @@
+namespace PluginDrawing
+{
+    internal class GuiScriptModule : BaseGuiScriptModule
+    {
+    }
+}
