@@ -25,7 +25,7 @@ namespace PluginDrawing
                 Layer = 10000
             };
 
-            _errorLabel = new GraphicsGui.MyLabel("dassdfsdfsdfsdf")
+            _errorLabel = new GraphicsGui.MyLabel(string.Empty)
             {
                 Name = "ErrorLabel",
                 Location = new Point(10,10),

@@ -153,8 +153,12 @@ public class MoonSharpScript : MoonSharpScriptBase
             _hasErrors = true;
             ErrorOverlay.Update(ex2.DecoratedMessage);
         }
-        catch (Exception)
-        { _hasErrors = true; }
+        catch (Exception ex)
+        {
+            // A host function's own exception arrives as it is, or wrapped by Invoke.
+            _hasErrors = true;
+            ErrorOverlay.Update(ex.GetBaseException().Message);
+        }
     }
 
     protected override List<IScriptModule> GetModules()

@@ -1,5 +1,7 @@
 using System;
+using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Host;
 using Xunit;
@@ -38,11 +40,38 @@ namespace PluginDrawing.Tests
         public static MainWindow Open()
         {
             var window = new MainWindow(DataPath);
-            window.CreateControl();
-            var handle = window.Handle;
+            window.Show();
             window.AddPlugin(new PluginDrawingFactory().Create(window));
             window.StartDevice();
             return window;
+        }
+
+        /// <summary>
+        /// Clicks the script's entry in the ribbon's "Enabled Scripts" list.
+        /// </summary>
+        public static void Tick(MainWindow window, string fileName)
+        {
+            var list = window.ToolStrip.Items.OfType<ToolStripDropDownButton>().Single(i => i.Text == "Enabled Scripts");
+            list.ShowDropDown();
+            list.DropDownItems.Cast<ToolStripItem>().Single(i => i.Text == fileName).PerformClick();
+            list.HideDropDown();
+        }
+
+        /// <summary>
+        /// Renders frames until the condition holds on the last one, for at most five seconds.
+        /// </summary>
+        public static bool RenderUntil(MainWindow window, Func<Bitmap, bool> condition)
+        {
+            var watch = System.Diagnostics.Stopwatch.StartNew();
+            do
+            {
+                Application.DoEvents();
+                window.RenderFrame();
+                if (condition(window.Frame)) return true;
+                System.Threading.Thread.Sleep(50);
+            }
+            while (watch.ElapsedMilliseconds < 5000);
+            return false;
         }
 
         public static void Close(MainWindow window)
