@@ -41,6 +41,9 @@ namespace PluginDrawing.Tests
         {
             var window = new MainWindow(DataPath);
             window.Show();
+            // The real pointer stays off the live view, so only the tests' own mouse events reach it.
+            Cursor.Position = Point.Empty;
+            Application.DoEvents();
             window.AddPlugin(new PluginDrawingFactory().Create(window));
             window.StartDevice();
             return window;
