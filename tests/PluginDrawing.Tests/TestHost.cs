@@ -81,6 +81,11 @@ namespace PluginDrawing.Tests
         {
             window.Close();
             window.Dispose();
+            // The program ends here in real use; the tests close the windows it leaves.
+            foreach (var form in Application.OpenForms.Cast<Form>().ToList())
+            {
+                form.Dispose();
+            }
         }
     }
 }
