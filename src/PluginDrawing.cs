@@ -605,6 +605,8 @@ namespace PluginDrawing
 
         IMenuButton _cmdEditScrits;
         IMenuListButton _cboScripts;
+        IMenuButton _cmdPaste;
+        IMenuButton _cmdProperties;
 
         public void InitializeComponent()
         {
@@ -620,6 +622,12 @@ namespace PluginDrawing
             _cboScripts.ItemClick += _cboScripts_ItemClick;
             _cboScripts.AutoCheckOnClick = true;
             _cboScripts.MultiSelectEnabled = true;
+
+            _cmdPaste = Context.AddMenuButton(MENU.Tab, MENU.GroupTools, "Import Image");
+            _cmdPaste.Click += _cmdPaste_Click;
+
+            _cmdProperties = Context.AddMenuButton(MENU.Tab, MENU.GroupView, "Properties");
+            _cmdProperties.Click += _cmdProperties_Click;
         }
     }
 }

@@ -99,15 +99,27 @@ namespace Rendering
                 Graphics.DrawString(text, font, brush, x, y);
         }
 
+        /// <summary>
+        /// Scales the texture into a bitmap of its own first, then draws that with Alpha: Mono's
+        /// System.Drawing ignores the scale of a draw that carries image attributes.
+        /// </summary>
         public void DrawTexture(ITexture texture, float x, float y)
         {
             var bitmap = ((Texture)texture).Bitmap;
-            Graphics.InterpolationMode = Filter == FilterMode.Nearest ? InterpolationMode.NearestNeighbor : InterpolationMode.Bilinear;
+            int width = (int)(bitmap.Width * Scaling.Width);
+            int height = (int)(bitmap.Height * Scaling.Height);
+            if (width <= 0 || height <= 0) return;
+            using (var scaled = new Bitmap(width, height))
             using (var attributes = new ImageAttributes())
             {
+                using (var g = Graphics.FromImage(scaled))
+                {
+                    g.InterpolationMode = Filter == FilterMode.Nearest ? InterpolationMode.NearestNeighbor : InterpolationMode.Bilinear;
+                    g.PixelOffsetMode = PixelOffsetMode.Half;
+                    g.DrawImage(bitmap, new Rectangle(0, 0, width, height));
+                }
                 attributes.SetColorMatrix(new ColorMatrix { Matrix33 = Alpha });
-                var dest = new Rectangle((int)x, (int)y, (int)(bitmap.Width * Scaling.Width), (int)(bitmap.Height * Scaling.Height));
-                Graphics.DrawImage(bitmap, dest, 0, 0, bitmap.Width, bitmap.Height, GraphicsUnit.Pixel, attributes);
+                Graphics.DrawImage(scaled, new Rectangle((int)x, (int)y, width, height), 0, 0, width, height, GraphicsUnit.Pixel, attributes);
             }
         }
 
