@@ -21,11 +21,13 @@ namespace PluginDrawing.Tests
         public static string ScriptPath => Path.Combine(DataPath, "Drawing");
 
         /// <summary>
-        /// Empties the data folder, writes the given scripts into it, and starts a host.
+        /// Empties the data folder and the overlay label, writes the given scripts into it, and starts a host.
         /// </summary>
         public static MainWindow Start(params (string name, string source)[] scripts)
         {
             if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+            // The overlay label is static and keeps an earlier test's output until a script clears it.
+            ErrorOverlay.Reset();
             Directory.CreateDirectory(ScriptPath);
             foreach (var (name, source) in scripts)
             {
