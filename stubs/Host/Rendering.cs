@@ -55,6 +55,8 @@ namespace Rendering
             public void Free() => Bitmap.Dispose();
         }
 
+        private static readonly Font TextFont = new Font(FontFamily.GenericSansSerif, 12f);
+
         public GraphicsRenderer(Graphics graphics)
         {
             Graphics = graphics;
@@ -95,8 +97,7 @@ namespace Rendering
         public void DrawText(string text, float x, float y)
         {
             using (var brush = new SolidBrush(DrawColor))
-            using (var font = new Font(FontFamily.GenericSansSerif, 12f))
-                Graphics.DrawString(text, font, brush, x, y);
+                Graphics.DrawString(text, TextFont, brush, x, y);
         }
 
         /// <summary>

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using Host;
 using Xunit;
@@ -48,8 +47,6 @@ namespace PluginDrawing.Tests
             window.RenderFrame();
         }
 
-        static bool Is(Bitmap frame, int x, int y, Color color) => frame.GetPixel(x, y).ToArgb() == color.ToArgb();
-
         static void Close(MainWindow window)
         {
             TestHost.Close(window);
@@ -66,17 +63,17 @@ namespace PluginDrawing.Tests
             {
                 var image = Import(Orange);
                 window.RenderFrame();
-                Assert.True(Is(window.Frame, 20, 20, Orange));
+                Assert.True(TestHost.IsColor(window.Frame, 20, 20, Orange));
 
                 Drag(window, new Point(20, 20), new Point(120, 70));
                 Assert.Same(image, DrawingManager.SelectedObject);
                 Assert.Equal(new PointF(100, 50), image.Location);
-                Assert.True(Is(window.Frame, 120, 70, Orange));
-                Assert.True(Is(window.Frame, 100, 70, Color.Red));
+                Assert.True(TestHost.IsColor(window.Frame, 120, 70, Orange));
+                Assert.True(TestHost.IsColor(window.Frame, 100, 70, Color.Red));
 
-                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { new KeyEventArgs(Keys.Delete) });
+                TestHost.Key(window, "OnKeyDown", Keys.Delete);
                 window.RenderFrame();
-                Assert.False(Is(window.Frame, 120, 70, Orange));
+                Assert.False(TestHost.IsColor(window.Frame, 120, 70, Orange));
             }
             finally
             {
@@ -128,8 +125,8 @@ namespace PluginDrawing.Tests
                 window.RenderFrame();
                 using (var snapshot = new Bitmap(window.Snapshot()))
                 {
-                    Assert.True(Is(snapshot, 20, 20, Orange));
-                    Assert.True(Is(snapshot, 110, 110, Color.Blue));
+                    Assert.True(TestHost.IsColor(snapshot, 20, 20, Orange));
+                    Assert.True(TestHost.IsColor(snapshot, 110, 110, Color.Blue));
                 }
             }
             finally
@@ -150,7 +147,7 @@ namespace PluginDrawing.Tests
                 Assert.Same(upper, DrawingManager.Pick(new Point(30, 30)));
                 Assert.Same(lower, DrawingManager.Pick(new Point(5, 5)));
                 window.RenderFrame();
-                Assert.True(Is(window.Frame, 30, 30, Orange));
+                Assert.True(TestHost.IsColor(window.Frame, 30, 30, Orange));
                 Assert.Null(DrawingManager.Pick(new Point(300, 300)));
             }
             finally

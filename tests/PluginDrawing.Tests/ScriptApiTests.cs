@@ -1,15 +1,11 @@
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
-using GraphicsGui;
 using Xunit;
 
 namespace PluginDrawing.Tests
 {
     public class ScriptApiTests
     {
-        static string OverlayText() => string.Concat(MyPanel.Panels.SelectMany(p => p.Labels).Where(l => l.Visible).Select(l => l.Text));
-
         static Form ScriptWindow(string text) => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == text && !f.IsDisposed);
 
         [Fact]
@@ -33,7 +29,7 @@ namespace PluginDrawing.Tests
                 Assert.Equal("abc", tools.Controls.OfType<Label>().Single().Text);
 
                 window.ToolStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Say hello").PerformClick();
-                Assert.Contains("hello", OverlayText());
+                Assert.Contains("hello", TestHost.OverlayText());
 
                 TestHost.Tick(window, "tools.lua");
                 Assert.True(TestHost.RenderUntil(window, f => ScriptWindow("Tools") == null));
@@ -55,11 +51,11 @@ namespace PluginDrawing.Tests
                 var plugin = window.Plugins.Single();
                 plugin.RaiseLiveViewMouseMove(new MouseEventArgs(MouseButtons.None, 0, 120, 80, 0));
                 plugin.RaiseLiveViewMouseDown(new MouseEventArgs(MouseButtons.Right, 1, 120, 80, 0));
-                typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { new KeyEventArgs(Keys.A) });
-                Assert.True(TestHost.RenderUntil(window, f => OverlayText().Trim() == "120,80,2,true"));
+                TestHost.Key(window, "OnKeyDown", Keys.A);
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.OverlayText().Trim() == "120,80,2,true"));
                 plugin.RaiseLiveViewMouseUp(new MouseEventArgs(MouseButtons.Right, 1, 120, 80, 0));
-                typeof(Control).GetMethod("OnKeyUp", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { new KeyEventArgs(Keys.A) });
-                Assert.True(TestHost.RenderUntil(window, f => OverlayText().Trim() == "120,80,0,false"));
+                TestHost.Key(window, "OnKeyUp", Keys.A);
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.OverlayText().Trim() == "120,80,0,false"));
             }
             finally
             {
@@ -74,7 +70,7 @@ namespace PluginDrawing.Tests
             try
             {
                 TestHost.Tick(window, "pixel.lua");
-                Assert.True(TestHost.RenderUntil(window, f => OverlayText().Trim() == f.GetPixel(100, 100).R + " 640x480"));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.OverlayText().Trim() == f.GetPixel(100, 100).R + " 640x480"));
             }
             finally
             {
@@ -89,7 +85,7 @@ namespace PluginDrawing.Tests
             try
             {
                 TestHost.Tick(window, "pixel.lua");
-                Assert.False(TestHost.RenderUntil(window, f => OverlayText().Trim() != "0"));
+                Assert.False(TestHost.RenderUntil(window, f => TestHost.OverlayText().Trim() != "0"));
             }
             finally
             {
@@ -114,7 +110,7 @@ namespace PluginDrawing.Tests
             try
             {
                 TestHost.Tick(window, "ids.lua");
-                Assert.True(TestHost.RenderUntil(window, f => OverlayText().Trim() == "1,2,,0,2,4,26"));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.OverlayText().Trim() == "1,2,,0,2,4,26"));
             }
             finally
             {

@@ -42,8 +42,6 @@ namespace PluginDrawing.Tests
             typeof(MyScintilla).GetMethod("ProcessCmdKey", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(text, new object[] { msg, Keys.Control | Keys.S });
         }
 
-        static bool IsColor(Bitmap frame, Color color) => frame.GetPixel(30, 30).ToArgb() == color.ToArgb();
-
         static string ScriptFile(string name) => Path.Combine(TestHost.ScriptPath, name);
 
         [Fact]
@@ -54,13 +52,13 @@ namespace PluginDrawing.Tests
             {
                 var editor = OpenEditor(window);
                 List(editor).SetItemChecked(0, true);
-                Assert.True(TestHost.RenderUntil(window, f => IsColor(f, Color.Red)));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 30, 30, Color.Red)));
 
                 Select(editor, "a.lua");
                 Assert.Equal(RedBox, All(editor).OfType<MyScintilla>().Single().Text);
                 Save(editor, GreenBox);
                 Assert.Equal(GreenBox, File.ReadAllText(ScriptFile("a.lua")));
-                Assert.True(TestHost.RenderUntil(window, f => IsColor(f, Color.Lime)));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 30, 30, Color.Lime)));
             }
             finally
             {
@@ -127,12 +125,12 @@ namespace PluginDrawing.Tests
             var editor = OpenEditor(window);
             List(editor).SetItemChecked(0, true);
             List(editor).SetItemChecked(1, true);
-            Assert.True(TestHost.RenderUntil(window, f => IsColor(f, Color.Lime)));
+            Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 30, 30, Color.Lime)));
 
             Select(editor, "b.lua");
             Press(editor, "Up");
             Press(editor, "Up");
-            Assert.True(TestHost.RenderUntil(window, f => IsColor(f, Color.Red)));
+            Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 30, 30, Color.Red)));
             Select(editor, "a.lua");
             Press(editor, "Down");
             Press(editor, "Up");
@@ -142,7 +140,7 @@ namespace PluginDrawing.Tests
             try
             {
                 Assert.Equal(new[] { "a.lua", "b.lua" }, LuaScriptManager.Items.Select(i => i.FileName));
-                Assert.True(TestHost.RenderUntil(window, f => IsColor(f, Color.Lime)));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 30, 30, Color.Lime)));
             }
             finally
             {

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using GraphicsGui;
 using Xunit;
 
 namespace PluginDrawing.Tests
@@ -11,10 +10,6 @@ namespace PluginDrawing.Tests
         const string RedBox = "function OnRender() SetColor(255, 0, 0, 255) FillRectangle(10, 10, 50, 50) end";
         const string GreenBox = "function OnRender() SetColor(0, 255, 0, 255) FillRectangle(100, 100, 50, 50) end";
 
-        static bool IsColor(Bitmap frame, int x, int y, Color color) => frame.GetPixel(x, y).ToArgb() == color.ToArgb();
-
-        static string OverlayText() => string.Concat(MyPanel.Panels.SelectMany(p => p.Labels).Where(l => l.Visible).Select(l => l.Text));
-
         [Fact]
         public void TickedScriptDrawsOnTheFrameAndStopsWhenUnticked()
         {
@@ -22,11 +17,11 @@ namespace PluginDrawing.Tests
             try
             {
                 window.RenderFrame();
-                Assert.False(IsColor(window.Frame, 30, 30, Color.Red));
+                Assert.False(TestHost.IsColor(window.Frame, 30, 30, Color.Red));
                 TestHost.Tick(window, "box.lua");
-                Assert.True(TestHost.RenderUntil(window, f => IsColor(f, 30, 30, Color.Red)));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 30, 30, Color.Red)));
                 TestHost.Tick(window, "box.lua");
-                Assert.True(TestHost.RenderUntil(window, f => !IsColor(f, 30, 30, Color.Red)));
+                Assert.True(TestHost.RenderUntil(window, f => !TestHost.IsColor(f, 30, 30, Color.Red)));
             }
             finally
             {
@@ -47,7 +42,7 @@ namespace PluginDrawing.Tests
             try
             {
                 Assert.Equal(new[] { "b.lua:True", "c.lua:False" }, LuaScriptManager.Items.Select(i => i.FileName + ":" + i.Enabled));
-                Assert.True(TestHost.RenderUntil(window, f => IsColor(f, 120, 120, Color.Lime)));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 120, 120, Color.Lime)));
             }
             finally
             {
@@ -63,7 +58,7 @@ namespace PluginDrawing.Tests
             {
                 TestHost.Tick(window, "a.lua");
                 TestHost.Tick(window, "b.lua");
-                Assert.True(TestHost.RenderUntil(window, f => IsColor(f, 120, 120, Color.Lime) && OverlayText().Contains("attempt to call a nil value")));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 120, 120, Color.Lime) && TestHost.OverlayText().Contains("attempt to call a nil value")));
             }
             finally
             {
@@ -78,7 +73,7 @@ namespace PluginDrawing.Tests
             try
             {
                 TestHost.Tick(window, "a.lua");
-                Assert.True(TestHost.RenderUntil(window, f => OverlayText() == "Drawing is only available in 'OnRender'."));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.OverlayText() == "Drawing is only available in 'OnRender'."));
             }
             finally
             {
@@ -93,9 +88,9 @@ namespace PluginDrawing.Tests
             try
             {
                 TestHost.Tick(window, "a.lua");
-                Assert.True(TestHost.RenderUntil(window, f => IsColor(f, 30, 30, Color.Red)));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 30, 30, Color.Red)));
                 File.WriteAllText(Path.Combine(TestHost.ScriptPath, "a.lua"), RedBox.Replace("255, 0, 0", "0, 0, 255"));
-                Assert.True(TestHost.RenderUntil(window, f => IsColor(f, 30, 30, Color.Blue)));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 30, 30, Color.Blue)));
             }
             finally
             {

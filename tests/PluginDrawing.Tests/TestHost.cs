@@ -2,7 +2,9 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using GraphicsGui;
 using Host;
 using Xunit;
 
@@ -77,6 +79,21 @@ namespace PluginDrawing.Tests
             }
             while (watch.ElapsedMilliseconds < 5000);
             return false;
+        }
+
+        /// <summary>
+        /// The text of the overlay labels that the live view draws.
+        /// </summary>
+        public static string OverlayText() => string.Concat(MyPanel.Panels.SelectMany(p => p.Labels).Where(l => l.Visible).Select(l => l.Text));
+
+        public static bool IsColor(Bitmap frame, int x, int y, Color color) => frame.GetPixel(x, y).ToArgb() == color.ToArgb();
+
+        /// <summary>
+        /// Presses or releases a key in the host's main window.
+        /// </summary>
+        public static void Key(MainWindow window, string handler, Keys key)
+        {
+            typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(window, new object[] { new KeyEventArgs(key) });
         }
 
         public static void Close(MainWindow window)
