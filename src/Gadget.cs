@@ -263,6 +263,7 @@ namespace PluginDrawing
             : base(new NumericUpDown(), string.Empty, x, y, width, height, group)
         {
             Ctrl.Font = new Font("arial", 10);
+            ((NumericUpDown)Ctrl).ValueChanged += (s, e) => buffered_value = (int)((NumericUpDown)Ctrl).Value;
             ((NumericUpDown)Ctrl).Value = 1;
             ((NumericUpDown)Ctrl).Value = 0;
         }
@@ -288,10 +289,11 @@ namespace PluginDrawing
         public MySlider(int x, int y, int width, int height, IGadget group)
             : base(new TrackBar(), string.Empty, x, y, width, height, group)
         {
+            ((TrackBar)Ctrl).ValueChanged += (s, e) => buffered_value = ((TrackBar)Ctrl).Value;
         }
         /// <summary>
         /// TrackBar.Value throws ArgumentOutOfRangeException outside Minimum..Maximum (0..10 by
-        /// default). Changes made by the user are not copied into buffered_value.
+        /// default).
         /// </summary>
         public override int Value
         {

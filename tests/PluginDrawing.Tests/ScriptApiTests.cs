@@ -16,7 +16,9 @@ namespace PluginDrawing.Tests
                     local win = OpenWindow('Tools', 10, 10, 260, 160, WINDOW_DEFAULT)
                     local box = StringGadget(win, 'typed', 10, 10, 200, 24)
                     local label = TextGadget(win, 'label', 10, 40, 200, 24)
-                    ButtonGadget(win, 'Copy', 10, 70, 80, 28, function() SetGadgetText(label, GetGadgetText(box)) end)
+                    local spin = SpinGadget(win, 100, 70, 60, 24)
+                    local bar = TrackBarGadget(win, 10, 100, 200, 30)
+                    ButtonGadget(win, 'Copy', 10, 70, 80, 28, function() SetGadgetText(label, GetGadgetText(box) .. GetGadgetState(spin) .. GetGadgetState(bar)) end)
                     MenuButton('Scripts', 'Tools', 'Say hello', function() print('hello') end)
                 end"));
             try
@@ -25,8 +27,11 @@ namespace PluginDrawing.Tests
                 Assert.True(TestHost.RenderUntil(window, f => ScriptWindow("Tools") != null));
                 var tools = ScriptWindow("Tools");
                 tools.Controls.OfType<TextBox>().Single().Text = "abc";
+                // Set on the controls themselves, as a user's change would be.
+                tools.Controls.OfType<NumericUpDown>().Single().Value = 8;
+                tools.Controls.OfType<TrackBar>().Single().Value = 4;
                 tools.Controls.OfType<Button>().Single().PerformClick();
-                Assert.Equal("abc", tools.Controls.OfType<Label>().Single().Text);
+                Assert.Equal("abc84", tools.Controls.OfType<Label>().Single().Text);
 
                 window.ToolStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Say hello").PerformClick();
                 Assert.Contains("hello", TestHost.OverlayText());
