@@ -469,11 +469,11 @@ namespace PluginDrawing
                     var newloc = Context.DataPointFromWindowPoint(new PointF(mouseX, mouseY));
                     var lastloc = Context.DataPointFromWindowPoint(new PointF(mouseLastX, mouseLastY));
 
-                    // The move is the mouse delta in image coordinates, clamped so the scaled
-                    // object stays inside the device frame. Example: width 100, scaling 2, device
-                    // 640 gives a largest X of 440.
-                    var locX = Math.Max(0, Math.Min(so.Location.X + (newloc.X - lastloc.X), _deviceWidth - (so.Size.Width * so.Scaling.Width)));
-                    var locY = Math.Max(0, Math.Min(so.Location.Y + (newloc.Y - lastloc.Y), _deviceHeight - (so.Size.Height * so.Scaling.Height)));
+                    // The move is the mouse delta in image coordinates, clamped so the drawn
+                    // object (Size, which already holds the scaling) stays inside the device
+                    // frame. Example: an image drawn 200 wide on a 640 frame has a largest X of 440.
+                    var locX = Math.Max(0, Math.Min(so.Location.X + (newloc.X - lastloc.X), _deviceWidth - so.Size.Width));
+                    var locY = Math.Max(0, Math.Min(so.Location.Y + (newloc.Y - lastloc.Y), _deviceHeight - so.Size.Height));
                     DrawingManager.SelectedObject.Location = new PointF(locX, locY);
 
                     if (_propertiesDialog != null && _propertiesDialog.Created)
@@ -565,7 +565,7 @@ namespace PluginDrawing
                 dlg.Filter = ImageFormatsFilter;
                 dlg.FilterIndex = 0;
                 dlg.AddExtension = true;
-                dlg.InitialDirectory = Environment.SpecialFolder.Personal.ToString();
+                dlg.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
                 dlg.RestoreDirectory = true;
                 dlg.Title = "Import Image";
 

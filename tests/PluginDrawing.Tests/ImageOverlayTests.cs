@@ -167,6 +167,10 @@ namespace PluginDrawing.Tests
                 Assert.Equal(new PointF(600, 440), image.Location);
                 Drag(window, new Point(620, 460), new Point(-500, -500));
                 Assert.Equal(new PointF(0, 0), image.Location);
+                // Resized as Properties does: drawn 80 wide, so its right edge stops on the frame's.
+                image.Size = new SizeF(80, 40);
+                Drag(window, new Point(20, 20), new Point(900, 20));
+                Assert.Equal(new PointF(560, 0), image.Location);
             }
             finally
             {
