@@ -47,9 +47,12 @@ namespace PluginDrawing
             {
                 r.Filter = FilterMode.Nearest;
                 r.Blending = BlendMode.SrcAlpha;
-                foreach (var obj in _objects)
+                lock (lockObj)
                 {
-                    obj.Draw(r, obj == SelectedObject);
+                    foreach (var obj in _objects)
+                    {
+                        obj.Draw(r, obj == SelectedObject);
+                    }
                 }
             }
             else
@@ -81,9 +84,12 @@ namespace PluginDrawing
         public static void OnRestoreFromRelativeLocation()
         {
             var f = UnsafeContext.Device.VideoFormatCurrrent;
-            foreach (DrawingObject p in _objects)
+            lock (lockObj)
             {
-                p.Location = new PointF(p.RelativeLocation.X * f.Width, p.RelativeLocation.Y * f.Height);
+                foreach (DrawingObject p in _objects)
+                {
+                    p.Location = new PointF(p.RelativeLocation.X * f.Width, p.RelativeLocation.Y * f.Height);
+                }
             }
             _overlayEnabled = true;
         }
@@ -93,11 +99,14 @@ namespace PluginDrawing
             // Drawing stops first, so Render skips every overlay until the restore runs.
             _overlayEnabled = false;
             var s = UnsafeContext.Device.VideoFormatCurrrent;
-            foreach (DrawingObject p in _objects)
+            lock (lockObj)
             {
-                // This is float division, so a zero width or height gives Infinity or NaN rather
-                // than an exception.
-                p.RelativeLocation = new PointF(p.Location.X / s.Width, p.Location.Y / s.Height);
+                foreach (DrawingObject p in _objects)
+                {
+                    // This is float division, so a zero width or height gives Infinity or NaN rather
+                    // than an exception.
+                    p.RelativeLocation = new PointF(p.Location.X / s.Width, p.Location.Y / s.Height);
+                }
             }
         }
 

@@ -187,6 +187,8 @@ namespace PluginDrawing
         public MyForm(string text, int x, int y, int width, int height, IGadget group, int style)
             : base(new ScriptForm(), text, x, y, width, height)
         {
+            // A window in a group is a child window there; only a top-level form may have no parent.
+            ((Form)Ctrl).TopLevel = group == null;
             ((Form)Ctrl).Parent = group == null ? null : group.Ctrl;
             ((Form)Ctrl).StartPosition = FormStartPosition.Manual;
             ((Form)Ctrl).MinimizeBox = (style & WINDOW_MINIMIZE) != 0;
@@ -194,12 +196,13 @@ namespace PluginDrawing
             ((Form)Ctrl).FormBorderStyle = ((style & WINDOW_TOOL) != 0) ?
                 ((style & WINDOW_RESIZABLE) != 0) ? FormBorderStyle.SizableToolWindow : FormBorderStyle.FixedToolWindow :
                 ((style & WINDOW_RESIZABLE) != 0) ? FormBorderStyle.Sizable : FormBorderStyle.FixedDialog;
-            // Shown asynchronously on the UI thread with the main form as owner. AutoScaleMode
-            // None keeps the pixel sizes a script gives from being rescaled.
+            // Shown asynchronously on the UI thread with the main form as owner, or in its group.
+            // AutoScaleMode None keeps the pixel sizes a script gives from being rescaled.
             UnsafeContext.MainForm.BeginInvoke((MethodInvoker)delegate
             {
                 ((Form)Ctrl).AutoScaleMode = AutoScaleMode.None;
-                ((Form)Ctrl).Show(UnsafeContext.MainForm);
+                if (group == null) ((Form)Ctrl).Show(UnsafeContext.MainForm);
+                else ((Form)Ctrl).Show();
             });
         }
     }
@@ -262,10 +265,14 @@ namespace PluginDrawing
         public MyNumericUpDown(int x, int y, int width, int height, IGadget group)
             : base(new NumericUpDown(), string.Empty, x, y, width, height, group)
         {
-            Ctrl.Font = new Font("arial", 10);
-            ((NumericUpDown)Ctrl).ValueChanged += (s, e) => buffered_value = (int)((NumericUpDown)Ctrl).Value;
-            ((NumericUpDown)Ctrl).Value = 1;
-            ((NumericUpDown)Ctrl).Value = 0;
+            // On the main form's thread, which owns the control once it has a parent.
+            UnsafeContext.MainForm.Invoke((MethodInvoker)delegate
+            {
+                Ctrl.Font = new Font("arial", 10);
+                ((NumericUpDown)Ctrl).ValueChanged += (s, e) => buffered_value = (int)((NumericUpDown)Ctrl).Value;
+                ((NumericUpDown)Ctrl).Value = 1;
+                ((NumericUpDown)Ctrl).Value = 0;
+            });
         }
         /// <summary>
         /// NumericUpDown.Value throws ArgumentOutOfRangeException outside Minimum..Maximum (0..100

@@ -209,7 +209,7 @@ namespace PluginDrawing
         public override float MouseY() => _MouseY;
 
         [ScriptApiFunction]
-        [ScriptApiDesc(Text = "Returns the mouse buttons held: 1 left, 2 right, 3 middle.")]
+        [ScriptApiDesc(Text = "Returns the mouse buttons held: 1 left, 2 right, 4 middle, added together.")]
         public override int MouseButtons() => _MouseDown;
 
         [ScriptApiFunction]

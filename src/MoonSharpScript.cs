@@ -59,6 +59,7 @@ public class MoonSharpScript : MoonSharpScriptBase
                 try
                 {
                     vsCodeServer.Start();
+                    serverStarted = true;
                     i = retry + 1;
                 }
                 catch (SocketException ex)
@@ -71,7 +72,7 @@ public class MoonSharpScript : MoonSharpScriptBase
                         { Thread.Sleep(250); }
                     }
 
-                    // Set on any failed attempt, so a late success still skips attaching below.
+                    // Set on a failed attempt; a later success sets it back.
                     serverStarted = false;
                     i++;
                 }
@@ -122,12 +123,12 @@ public class MoonSharpScript : MoonSharpScriptBase
 
         try
         {
-            _script.DoString(Script, null, Name);
-
             _script.Options.DebugPrint += e =>
             {
                 ErrorOverlay.Update(e + Environment.NewLine);
             };
+
+            _script.DoString(Script, null, Name);
 
             _onLoad = _script.Globals.Get("OnLoad");
             _onClose = _script.Globals.Get("OnClose");
@@ -192,6 +193,7 @@ public class MoonSharpScript : MoonSharpScriptBase
 
     public override void OnClose()
     {
+        _isClosing = true;
         if (!_init)
         { return; }
 
@@ -223,8 +225,6 @@ public class MoonSharpScript : MoonSharpScriptBase
         if (_hasErrors)
         { return; }
 
-        // Evaluated every frame before drawing so the host sees the script's current choice.
-        CopyImageDataInternal();
         UpdateContext(ctx, r);
 
         BeginRender();
@@ -233,6 +233,9 @@ public class MoonSharpScript : MoonSharpScriptBase
         ErrorOverlay.Reset();
         try
         {
+            // Evaluated every frame before drawing so the host sees the script's current choice;
+            // its error shows like one of OnRender.
+            CopyImageDataInternal();
             if (_onRender != null && !_onRender.IsNilOrNan())
             {
                 _script.Call(_onRender, _emtyParams);

@@ -84,9 +84,6 @@ public class MoonSharpScriptBase : LuaBaseProgram
         try
         {
             _script = new Script();
-            // Here the script runs before host functions are registered, so top-level calls to
-            // them fail, though calls inside the handlers still work.
-            _script.DoString(script, null, filename);
 
             UpdateScript(this);
 
@@ -97,6 +94,9 @@ public class MoonSharpScriptBase : LuaBaseProgram
                     _script.Globals[function.Key] = DynValue.NewCallback(new MoonSharp.Interpreter.Interop.MethodMemberDescriptor(function.Value, MoonSharp.Interpreter.InteropAccessMode.Default).GetCallbackFunction(_script, module));
                 }
             }
+
+            // Runs after the host functions are registered, so top-level code can call them.
+            _script.DoString(script, null, filename);
 
             var onLoad = _script.Globals.Get("OnLoad");
             var onClose = _script.Globals.Get("OnClose");

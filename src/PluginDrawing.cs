@@ -134,9 +134,8 @@ namespace PluginDrawing
         {
             try
             {
-                // Key states are indexed by the full KeyData value including modifier bits; an
-                // index beyond the array throws and is ignored here.
-                BaseScriptModule._KeyStates[(int)e.KeyData] = false;
+                // Key states are indexed by the key code without modifier bits, as on key down.
+                BaseScriptModule._KeyStates[(int)e.KeyCode] = false;
             }
             catch { }
         }
@@ -145,8 +144,8 @@ namespace PluginDrawing
         {
             try
             {
-                int idx = (int)e.KeyData;
-                // The bounds check keeps modifier-combined key codes from writing outside the
+                int idx = (int)e.KeyCode;
+                // The key code leaves out the modifier bits; the bounds check keeps it inside the
                 // 256-entry table.
                 if(idx < BaseScriptModule._KeyStates.Length)
                     BaseScriptModule._KeyStates[idx] = true;
@@ -364,6 +363,13 @@ namespace PluginDrawing
             lock (_overlayRenderLock)
             {
                 _disableScripts = true;
+                // The old device's handlers go, so a device that comes back gets them only once.
+                if (Context.Device != null)
+                {
+                    Context.Device.ImageReady -= Device_ImageReady;
+                    Context.Device.PropertyBeforeChange -= Device_PropertyChange;
+                    Context.Device.PropertyChanged -= Device_PropertyChanged;
+                }
                 if (Context.Device != null && Context.Device.DeviceValid)
                 {
                     DrawingManager.OnStoreRelavicePositions();
@@ -420,9 +426,7 @@ namespace PluginDrawing
             mouseDown = false;
             if (e.Button == MouseButtons.Left) BaseScriptModule._MouseDown &= ~0x01;
             if (e.Button == MouseButtons.Right) BaseScriptModule._MouseDown &= ~0x02;
-            // The middle button uses mask 0x03, so its press and release also set and clear the
-            // left and right bits.
-            if (e.Button == MouseButtons.Middle) BaseScriptModule._MouseDown &= ~0x03;
+            if (e.Button == MouseButtons.Middle) BaseScriptModule._MouseDown &= ~0x04;
 
         }
 
@@ -441,7 +445,7 @@ namespace PluginDrawing
             }
             if (e.Button == MouseButtons.Left) BaseScriptModule._MouseDown |= 0x01;
             if (e.Button == MouseButtons.Right) BaseScriptModule._MouseDown |= 0x02;
-            if (e.Button == MouseButtons.Middle) BaseScriptModule._MouseDown |= 0x03;
+            if (e.Button == MouseButtons.Middle) BaseScriptModule._MouseDown |= 0x04;
         }
        
         private void Context_LiveViewRenderOverlay(object sender, RenderOverlayEventArgs e)
@@ -571,9 +575,12 @@ namespace PluginDrawing
 
                 if (dlg.ShowDialog() == DialogResult.OK)
                 {
-                    if (File.Exists(dlg.FileName))
+                    foreach (var fileName in dlg.FileNames)
                     {
-                        DrawingManager.CreateImageDrawingObj(dlg.FileName);
+                        if (File.Exists(fileName))
+                        {
+                            DrawingManager.CreateImageDrawingObj(fileName);
+                        }
                     }
                 }
             }

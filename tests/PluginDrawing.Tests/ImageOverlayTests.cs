@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Host;
 using Xunit;
@@ -12,13 +13,11 @@ namespace PluginDrawing.Tests
     public class ImageOverlayTests
     {
         static readonly Color Orange = Color.FromArgb(255, 140, 0);
-        static readonly List<DrawingObject> Imported = new List<DrawingObject>();
 
         /// <summary>
-        /// Imports a plain image of the colour, 40x40, as the Import Image button does once its
-        /// dialog returns the file.
+        /// Writes a plain image of the colour, 40x40, and returns its path.
         /// </summary>
-        static DrawingObject Import(Color color)
+        static string ImageFile(Color color)
         {
             string file = Path.Combine(TestHost.DataPath, color.ToArgb() + ".png");
             using (var bitmap = new Bitmap(40, 40))
@@ -26,9 +25,32 @@ namespace PluginDrawing.Tests
                 using (var g = Graphics.FromImage(bitmap)) g.Clear(color);
                 bitmap.Save(file, ImageFormat.Png);
             }
-            var image = DrawingManager.CreateImageDrawingObj(file);
-            Imported.Add(image);
-            return image;
+            return file;
+        }
+
+        /// <summary>
+        /// Imports a plain image of the colour, as the Import Image button does once its dialog
+        /// returns the file.
+        /// </summary>
+        static DrawingObject Import(Color color) => DrawingManager.CreateImageDrawingObj(ImageFile(color));
+
+        /// <summary>
+        /// Presses Import Image, types the files into its dialog's file name box and presses Open.
+        /// </summary>
+        static void ImportThroughDialog(MainWindow window, params string[] files)
+        {
+            var timer = new Timer { Interval = 200 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Text == "Import Image");
+                if (dialog == null) return;
+                timer.Stop();
+                TestHost.All(dialog).OfType<ComboBox>().First(c => c.Text == string.Empty).Text = string.Join(" ", files.Select(f => "\"" + f + "\""));
+                TestHost.All(dialog).OfType<Button>().Single(b => b.Text == "Open").PerformClick();
+            };
+            timer.Start();
+            window.ToolStrip.Items.Cast<ToolStripItem>().Single(i => i.Text == "Import Image").PerformClick();
+            timer.Dispose();
         }
 
         /// <summary>
@@ -50,8 +72,8 @@ namespace PluginDrawing.Tests
         static void Close(MainWindow window)
         {
             TestHost.Close(window);
-            Imported.ForEach(DrawingManager.DeleteObject);
-            Imported.Clear();
+            var objects = (List<DrawingObject>)typeof(DrawingManager).GetField("_objects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            objects.ToList().ForEach(DrawingManager.DeleteObject);
             DrawingManager.SelectedObject = null;
         }
 
@@ -74,6 +96,11 @@ namespace PluginDrawing.Tests
                 TestHost.Key(window, "OnKeyDown", Keys.Delete);
                 window.RenderFrame();
                 Assert.False(TestHost.IsColor(window.Frame, 120, 70, Orange));
+
+                // Every file picked in the dialog is imported, the last on top.
+                ImportThroughDialog(window, ImageFile(Color.Lime), ImageFile(Color.Blue));
+                window.RenderFrame();
+                Assert.True(TestHost.IsColor(window.Frame, 20, 20, Color.Blue));
             }
             finally
             {
@@ -186,6 +213,9 @@ namespace PluginDrawing.Tests
             {
                 var image = Import(Orange);
                 image.Location = new PointF(320, 240);
+                // The host announces the same device again, as after a device change.
+                window.StartDevice();
+                Assert.Single(((System.Delegate)typeof(ImageSource.Device).GetField("ImageReady", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window.Device)).GetInvocationList());
                 window.SetResolution(new Size(800, 600));
                 Assert.Equal(new PointF(400, 300), image.Location);
             }

@@ -56,10 +56,13 @@ namespace PluginDrawing.Tests
                 var plugin = window.Plugins.Single();
                 plugin.RaiseLiveViewMouseMove(new MouseEventArgs(MouseButtons.None, 0, 120, 80, 0));
                 plugin.RaiseLiveViewMouseDown(new MouseEventArgs(MouseButtons.Right, 1, 120, 80, 0));
+                plugin.RaiseLiveViewMouseDown(new MouseEventArgs(MouseButtons.Middle, 1, 120, 80, 0));
                 TestHost.Key(window, "OnKeyDown", Keys.A);
-                Assert.True(TestHost.RenderUntil(window, f => TestHost.OverlayText().Trim() == "120,80,2,true"));
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.OverlayText().Trim() == "120,80,6,true"));
                 plugin.RaiseLiveViewMouseUp(new MouseEventArgs(MouseButtons.Right, 1, 120, 80, 0));
-                TestHost.Key(window, "OnKeyUp", Keys.A);
+                plugin.RaiseLiveViewMouseUp(new MouseEventArgs(MouseButtons.Middle, 1, 120, 80, 0));
+                // Released while Shift is held.
+                TestHost.Key(window, "OnKeyUp", Keys.A | Keys.Shift);
                 Assert.True(TestHost.RenderUntil(window, f => TestHost.OverlayText().Trim() == "120,80,0,false"));
             }
             finally

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -6,6 +5,7 @@ using System.Reflection;
 using System.Windows.Forms;
 using Host;
 using Xunit;
+using static PluginDrawing.Tests.TestHost;
 
 namespace PluginDrawing.Tests
 {
@@ -13,8 +13,6 @@ namespace PluginDrawing.Tests
     {
         const string RedBox = "function OnRender() SetColor(255, 0, 0, 255) FillRectangle(10, 10, 50, 50) end";
         const string GreenBox = "function OnRender() SetColor(0, 255, 0, 255) FillRectangle(10, 10, 50, 50) end";
-
-        static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         /// <summary>
         /// Opens the editor through the ribbon's "Edit Scripts..." button.
@@ -79,7 +77,8 @@ namespace PluginDrawing.Tests
                 Assert.Contains("expected", item.Error);
                 Assert.Contains(All(editor).OfType<Label>(), l => l.Text == item.Error);
 
-                Save(editor, RedBox);
+                // Top-level code may call the host's functions.
+                Save(editor, "local x = MouseX() " + RedBox);
                 Assert.Null(item.Error);
             }
             finally

@@ -53,12 +53,15 @@ namespace PluginDrawing.Tests
         [Fact]
         public void RuntimeErrorShowsOverTheViewWhileOtherScriptsDraw()
         {
-            var window = TestHost.Start(("a.lua", GreenBox), ("b.lua", "function OnRender() missing() end"));
+            var window = TestHost.Start(("a.lua", GreenBox), ("b.lua", "function OnRender() missing() end"), ("c.lua", "function CopyImageData() error('no copy') end"));
             try
             {
                 TestHost.Tick(window, "a.lua");
                 TestHost.Tick(window, "b.lua");
                 Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 120, 120, Color.Lime) && TestHost.OverlayText().Contains("attempt to call a nil value")));
+                TestHost.Tick(window, "b.lua");
+                TestHost.Tick(window, "c.lua");
+                Assert.True(TestHost.RenderUntil(window, f => TestHost.IsColor(f, 120, 120, Color.Lime) && TestHost.OverlayText().Contains("no copy")));
             }
             finally
             {

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -85,6 +86,8 @@ namespace PluginDrawing.Tests
         /// The text of the overlay labels that the live view draws.
         /// </summary>
         public static string OverlayText() => string.Concat(MyPanel.Panels.SelectMany(p => p.Labels).Where(l => l.Visible).Select(l => l.Text));
+
+        public static IEnumerable<Control> All(Control root) => root.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(All(c)));
 
         public static bool IsColor(Bitmap frame, int x, int y, Color color) => frame.GetPixel(x, y).ToArgb() == color.ToArgb();
 
