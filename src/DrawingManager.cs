@@ -78,7 +78,7 @@ namespace PluginDrawing
         }
 
         /// <summary>
-        /// The other half of OnStoreRelavicePositions. It turns stored fractions back into
+        /// The other half of OnStoreRelativePositions. It turns stored fractions back into
         /// positions, e.g. 0.25 of width 1920 gives 480, and then turns drawing back on.
         /// </summary>
         public static void OnRestoreFromRelativeLocation()
@@ -94,7 +94,7 @@ namespace PluginDrawing
             _overlayEnabled = true;
         }
 
-        public static void OnStoreRelavicePositions()
+        public static void OnStoreRelativePositions()
         {
             // Drawing stops first, so Render skips every overlay until the restore runs.
             _overlayEnabled = false;

@@ -23,7 +23,7 @@ public class MoonSharpScript : MoonSharpScriptBase
     private volatile bool _init;
     private volatile bool _isClosing;
     private volatile bool _hasErrors;
-    private DynValue[] _emtyParams = new DynValue[] { };
+    private DynValue[] _emptyParams = new DynValue[] { };
 
     /// <summary>
     /// Passes false so the base does not build a Script; Initialize builds it on the first render,
@@ -183,7 +183,7 @@ public class MoonSharpScript : MoonSharpScriptBase
 
         if (_onLoad != null && !_onLoad.IsNilOrNan())
         {
-            _script.Call(_onLoad, _emtyParams);
+            _script.Call(_onLoad, _emptyParams);
         }
         foreach (var module in _modules)
         {
@@ -202,7 +202,7 @@ public class MoonSharpScript : MoonSharpScriptBase
 
         if (_onClose != null && !_onClose.IsNilOrNan())
         {
-            _script.Call(_onClose, _emtyParams);
+            _script.Call(_onClose, _emptyParams);
         }
         foreach (var module in _modules)
         {
@@ -238,7 +238,7 @@ public class MoonSharpScript : MoonSharpScriptBase
             CopyImageDataInternal();
             if (_onRender != null && !_onRender.IsNilOrNan())
             {
-                _script.Call(_onRender, _emtyParams);
+                _script.Call(_onRender, _emptyParams);
             }
         }
         catch (DynamicExpressionException ex)
@@ -269,7 +269,7 @@ public class MoonSharpScript : MoonSharpScriptBase
 
         if (_copyImageData != null && !_copyImageData.IsNilOrNan())
         {
-            var val = _script.Call(_copyImageData, _emtyParams);
+            var val = _script.Call(_copyImageData, _emptyParams);
             if (val != null && !val.IsNilOrNan())
             {
                 // Any positive number enables copying; zero or negative disables it, and a nil

@@ -186,7 +186,7 @@ namespace PluginDrawing
             {
                 case PropertyID.VideoResolution:
                     {
-                        DrawingManager.OnStoreRelavicePositions();
+                        DrawingManager.OnStoreRelativePositions();
                         _isReady = false;
                         break;
                     }
@@ -372,7 +372,7 @@ namespace PluginDrawing
                 }
                 if (Context.Device != null && Context.Device.DeviceValid)
                 {
-                    DrawingManager.OnStoreRelavicePositions();
+                    DrawingManager.OnStoreRelativePositions();
 
                 }
 
@@ -538,7 +538,7 @@ namespace PluginDrawing
                 {
                     DrawingManager.SelectedObject.Color = _propertiesDialog.ImageColor;
                 };
-                _propertiesDialog.AlphaChnaged += (s, args) =>
+                _propertiesDialog.AlphaChanged += (s, args) =>
                 {
                     DrawingManager.SelectedObject.Alpha = _propertiesDialog.ImageAlpha;
                 };
@@ -592,7 +592,7 @@ namespace PluginDrawing
             {
                 string filter = String.Empty;
                 System.Drawing.Imaging.ImageCodecInfo[] arr = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
-                string delimetr = String.Empty;
+                string delimiter = String.Empty;
                 string allFilter = "";
                 foreach (System.Drawing.Imaging.ImageCodecInfo ici in arr)
                 {
@@ -600,11 +600,11 @@ namespace PluginDrawing
                     string shortName = ici.CodecName.Substring(8).Replace("Codec", "Files").Trim();
                     // Each entry is "Name (masks)|masks"; the final "All Documents" entry joins
                     // every encoder's masks with ";".
-                    filter = String.Format("{0}{1}{2} ({3})|{3}", filter, delimetr, shortName, ici.FilenameExtension);
+                    filter = String.Format("{0}{1}{2} ({3})|{3}", filter, delimiter, shortName, ici.FilenameExtension);
                     allFilter += ici.FilenameExtension + ";";
-                    delimetr = "|";
+                    delimiter = "|";
                 }
-                filter = String.Format("{0}{1}{2} ({3})|{3}", filter, delimetr, "All Documents", allFilter);
+                filter = String.Format("{0}{1}{2} ({3})|{3}", filter, delimiter, "All Documents", allFilter);
                 return filter;
             }
         }

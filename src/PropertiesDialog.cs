@@ -45,7 +45,7 @@ namespace PluginDrawing
             AddRow(table, "Red", _numRed, (s, e) => ColorChanged?.Invoke(this, e));
             AddRow(table, "Green", _numGreen, (s, e) => ColorChanged?.Invoke(this, e));
             AddRow(table, "Blue", _numBlue, (s, e) => ColorChanged?.Invoke(this, e));
-            AddRow(table, "Alpha", _numAlpha, (s, e) => AlphaChnaged?.Invoke(this, e));
+            AddRow(table, "Alpha", _numAlpha, (s, e) => AlphaChanged?.Invoke(this, e));
             AddRow(table, "Filter", _cboFilter, (s, e) => FilterChanged?.Invoke(this, e));
             AddRow(table, string.Empty, _chkLockPosition, (s, e) => LockPositionChanged?.Invoke(this, e));
             AddRow(table, string.Empty, _chkAutoReload, (s, e) => AutoReloadChanged?.Invoke(this, e));
@@ -57,7 +57,7 @@ namespace PluginDrawing
         public event EventHandler PositionChanged;
         public event EventHandler ScalingChanged;
         public event EventHandler ColorChanged;
-        public event EventHandler AlphaChnaged;
+        public event EventHandler AlphaChanged;
         public event EventHandler FilterChanged;
         public event EventHandler LockPositionChanged;
         public event EventHandler AutoReloadChanged;
