@@ -74,9 +74,9 @@ namespace PluginDrawing
         /// function, which GetGlobals and GetFunctions need; calling those before Compile fails on
         /// a null reference.
         /// </summary>
-        public string Compile(string Script, string filename)
+        public string Compile(string script, string filename)
         {
-            this.DoString(Script, filename);
+            this.DoString(script, filename);
             UpdateScript();
             getGlobals = this["getGlobals"] as NLua.LuaFunction;
             return GetFunctions();

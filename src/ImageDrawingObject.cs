@@ -81,7 +81,7 @@ namespace PluginDrawing
             {
                 return;
             }
-            var na = WindowPointFromDataPoint(Location);
+            var windowLocation = WindowPointFromDataPoint(Location);
             var f = Scaling;
             r.Color = Color;
             r.Alpha = Color.A / 255f;
@@ -91,7 +91,7 @@ namespace PluginDrawing
             r.Filter = Filter;
             // This later assignment is the alpha that DrawTexture gets, not Color.A.
             r.Alpha = Alpha;
-            r.DrawTexture(Texture, na.X, na.Y);
+            r.DrawTexture(Texture, windowLocation.X, windowLocation.Y);
             r.Origin = UnsafeContext.LiveViewOrigin;
 
             if (!(r is GDIRenderer) && selected)
@@ -102,10 +102,10 @@ namespace PluginDrawing
                 r.Color = Color.Red;
                 r.Alpha = 1f;
 
-                var x1 = na.X;
-                var x2 = na.X + Size.Width * zoomFactor;
-                var y1 = na.Y;
-                var y2 = na.Y + Size.Height * zoomFactor;
+                var x1 = windowLocation.X;
+                var x2 = windowLocation.X + Size.Width * zoomFactor;
+                var y1 = windowLocation.Y;
+                var y2 = windowLocation.Y + Size.Height * zoomFactor;
                 r.DrawLine(x1, y1, x2, y1);
                 r.DrawLine(x1, y2, x2, y2);
                 r.DrawLine(x1, y1, x1, y2);
@@ -127,9 +127,9 @@ namespace PluginDrawing
             Size s = DataSize;
             var w = s.Width;
             var h = s.Height;
-            RectangleF ClientRectangle = new RectangleF(0, 0, UnsafeContext.LiveViewSize.Width, UnsafeContext.LiveViewSize.Height);
-            var x = p.X * zoom + ClientRectangle.Width / 2 - w * zoom / 2;
-            var y = p.Y * zoom + ClientRectangle.Height / 2 - h * zoom / 2;
+            RectangleF clientRectangle = new RectangleF(0, 0, UnsafeContext.LiveViewSize.Width, UnsafeContext.LiveViewSize.Height);
+            var x = p.X * zoom + clientRectangle.Width / 2 - w * zoom / 2;
+            var y = p.Y * zoom + clientRectangle.Height / 2 - h * zoom / 2;
             return new PointF(x, y);
         }
 

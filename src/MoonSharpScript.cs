@@ -149,10 +149,10 @@ public class MoonSharpScript : MoonSharpScriptBase
             _hasErrors = true;
             ErrorOverlay.Update(ex.DecoratedMessage);
         }
-        catch (ScriptRuntimeException ex2)
+        catch (ScriptRuntimeException ex)
         {
             _hasErrors = true;
-            ErrorOverlay.Update(ex2.DecoratedMessage);
+            ErrorOverlay.Update(ex.DecoratedMessage);
         }
         catch (Exception ex)
         {
@@ -249,9 +249,9 @@ public class MoonSharpScript : MoonSharpScriptBase
         {
             ErrorOverlay.Update(ex.DecoratedMessage);
         }
-        catch (ScriptRuntimeException ex2)
+        catch (ScriptRuntimeException ex)
         {
-            ErrorOverlay.Update(ex2.DecoratedMessage);
+            ErrorOverlay.Update(ex.DecoratedMessage);
         }
         catch { }
 

@@ -123,9 +123,9 @@ public class MoonSharpScriptBase : LuaBaseProgram
         {
             error = ex.DecoratedMessage;
         }
-        catch (ScriptRuntimeException ex2)
+        catch (ScriptRuntimeException ex)
         {
-            error = ex2.DecoratedMessage;
+            error = ex.DecoratedMessage;
         }
         catch (Exception ex)
         {

@@ -591,10 +591,10 @@ namespace PluginDrawing
             get
             {
                 string filter = String.Empty;
-                System.Drawing.Imaging.ImageCodecInfo[] arr = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
+                System.Drawing.Imaging.ImageCodecInfo[] encoders = System.Drawing.Imaging.ImageCodecInfo.GetImageEncoders();
                 string delimiter = String.Empty;
                 string allFilter = "";
-                foreach (System.Drawing.Imaging.ImageCodecInfo ici in arr)
+                foreach (System.Drawing.Imaging.ImageCodecInfo ici in encoders)
                 {
                     // Strip the first eight chars of the CodecName, turn the “Codec” postfix into “Files” and append the file masks:
                     string shortName = ici.CodecName.Substring(8).Replace("Codec", "Files").Trim();
