@@ -102,14 +102,14 @@ namespace PluginDrawing
         {
             // getGlobals is read as returning one comma-separated string; entries of one character
             // or less and those naming userdata, functions or tables are left out.
-            var globalList = (((object[])getGlobals.Call()).First() as string).Split(',').Where(str => str.Length > 1 && !str.Contains("userdata") && !str.Contains("function") && !str.Contains("table")).ToList();
+            var globalList = (getGlobals.Call().First() as string).Split(',').Where(str => str.Length > 1 && !str.Contains("userdata") && !str.Contains("function") && !str.Contains("table")).ToList();
             return string.Join(",", globalList);
         }
 
         public string GetFunctions()
         {
             // Keeps only function entries and the part before ':' as the name.
-            var functionList = (((object[])getGlobals.Call()).First() as string).Split(',').Where(str => str.Length > 1 && str.Contains("function")).Select(s => s.Split(':')[0]).ToList();
+            var functionList = (getGlobals.Call().First() as string).Split(',').Where(str => str.Length > 1 && str.Contains("function")).Select(s => s.Split(':')[0]).ToList();
             return string.Join(" ", functionList);
         }
 

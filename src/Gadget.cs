@@ -189,7 +189,7 @@ namespace PluginDrawing
         {
             // A window in a group is a child window there; only a top-level form may have no parent.
             ((Form)Ctrl).TopLevel = group == null;
-            ((Form)Ctrl).Parent = group == null ? null : group.Ctrl;
+            Ctrl.Parent = group == null ? null : group.Ctrl;
             ((Form)Ctrl).StartPosition = FormStartPosition.Manual;
             ((Form)Ctrl).MinimizeBox = (style & WINDOW_MINIMIZE) != 0;
             ((Form)Ctrl).MaximizeBox = (style & WINDOW_MAXIMIZE) != 0;
@@ -202,7 +202,7 @@ namespace PluginDrawing
             {
                 ((Form)Ctrl).AutoScaleMode = AutoScaleMode.None;
                 if (group == null) ((Form)Ctrl).Show(UnsafeContext.MainForm);
-                else ((Form)Ctrl).Show();
+                else Ctrl.Show();
             });
         }
     }

@@ -50,10 +50,9 @@ public class MoonSharpScript : MoonSharpScriptBase
                 ErrorOverlay.Update(s);
             };
 
-            var i = 0;
             const int retry = 10;
             // Up to 11 attempts; the counter is set past the limit on success to end the loop.
-            for (i = 0; i <= retry;)
+            for (var i = 0; i <= retry;)
             {
 
                 try
@@ -64,9 +63,9 @@ public class MoonSharpScript : MoonSharpScriptBase
                 }
                 catch (SocketException ex)
                 {
-                    // 10048 means the port is already in use, so the loop waits 250 ms before the
-                    // next attempt, except after the last one.
-                    if (ex.ErrorCode == 10048)
+                    // When the port is already in use, the loop waits 250 ms before the next
+                    // attempt, except after the last one.
+                    if (ex.SocketErrorCode == SocketError.AddressAlreadyInUse)
                     {
                         if (i != retry)
                         { Thread.Sleep(250); }
